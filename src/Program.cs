@@ -100,7 +100,7 @@ namespace INSERTTODB
         private static string[] ParseCsvLine(string line)
         {
             string pattern = @"
-                (?!\s*$)                                      # Always match, unless the line is empty
+                (?<=^|,)                                      # A value starts at the line's start or right after a comma
                 \s*                                           # Allow leading whitespace
                 (?:                                           # Either match a quoted value:
                   ""(?<val>[^""]*(?:""""[^""]*)*)""           # (double quotes inside are escaped as """")

@@ -32,7 +32,8 @@ namespace INSERTTODB.Tests
                 + "2,\"Say \"\"hi\"\"\",2024-02-01\n"
                 + "3,  Cy  ,2024-03-10\n"
                 + "4,Di,not a date\n"
-                + "5,Ed\n");
+                + "5,Ed\n"
+                + "7,Gina,\n");
 
             string output = RunProgram();
 
@@ -44,6 +45,7 @@ namespace INSERTTODB.Tests
                 "2|Say \"hi\"|2024-02-01 00:00:00",
                 "3|Cy|2024-03-10 00:00:00",
                 "4|Di|NULL",
+                "7|Gina|NULL",
             }, Sql("SELECT Id, Name, Joined FROM People ORDER BY Id"));
         }
 
