@@ -139,11 +139,10 @@ namespace INSERTTODB
             string[] lines = File.ReadAllLines(configFilePath);
 
             // Loop through the column definitions from the config file
-            foreach (var line in lines.Skip(2))  // Skip the first two lines
+            foreach (var line in lines.Skip(2).Where(line => !string.IsNullOrWhiteSpace(line)))  // Skip the first two lines and blank ones
             {
                 // Splitting on a plain comma means column names and type names cannot contain
-                // commas. A line with no comma makes parts[1] throw, and so does a blank trailing
-                // line in the file.
+                // commas. A line with no comma makes parts[1] throw.
                 string[] parts = line.Split(',');
                 string columnName = parts[0].Trim();  // Column name
                 string dataType = parts[1].Trim();   // Data type (String, Int32, DateTime, etc.)

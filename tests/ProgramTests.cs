@@ -15,7 +15,8 @@ namespace INSERTTODB.Tests
         public ProgramTests()
         {
             Sql("CREATE TABLE People (Id INT NOT NULL, Name VARCHAR(100), Joined DATETIME)");
-            Write("config.txt", "TableName,People\nColumn,Type\nId,Int32\nName,String\nJoined,DateTime\n");
+            // A blank line in the config defines no column.
+            Write("config.txt", "TableName,People\nColumn,Type\nId,Int32\n\nName,String\nJoined,DateTime\n");
         }
 
         public void Dispose()
